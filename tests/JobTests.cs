@@ -175,7 +175,7 @@ namespace DungeonGenerator.Tests
 
             generator.Generate();
 
-            Assert.Contains(painted, generator.cells);
+            Assert.Contains(generator.cells, cell => cell == painted);
             Assert.Same(painted, painted.rightCell.leftCell);
             Assert.Contains(painted.connections, connection => connection.cell == painted.rightCell);
             Assert.Contains(Scene.Pieces(generator, "Floor"), floor => Scene.CellOf(generator, floor) == painted);

@@ -43,6 +43,34 @@ namespace DungeonGenerator.Tests
             return generator.cells.Find(cell => cell.ID == id);
         }
 
+        /// <summary>
+        /// Three by three cells of one type on one level, each linked to its neighbours.
+        /// </summary>
+        public static Cell[,] Grid(Area.Type type)
+        {
+            Cell[,] grid = new Cell[3, 3];
+            for (int x = 0; x < 3; x++)
+            {
+                for (int z = 0; z < 3; z++)
+                {
+                    grid[x, z] = new Cell { ID = x * 3 + z, x = x * 4, z = z * 4, width = 4, height = 4, type = type };
+                }
+            }
+
+            for (int x = 0; x < 3; x++)
+            {
+                for (int z = 0; z < 3; z++)
+                {
+                    grid[x, z].leftCell = x > 0 ? grid[x - 1, z] : null;
+                    grid[x, z].rightCell = x < 2 ? grid[x + 1, z] : null;
+                    grid[x, z].bottomCell = z > 0 ? grid[x, z - 1] : null;
+                    grid[x, z].topCell = z < 2 ? grid[x, z + 1] : null;
+                }
+            }
+
+            return grid;
+        }
+
         public static Node NewNode(string templateName)
         {
             Node node = ScriptableObject.CreateInstance<Node>();
