@@ -25,7 +25,7 @@ namespace UnityEngine
             this.size = size;
         }
 
-        public Vector3 size { get; set; }
+        public Vector3 size { get; }
 
         public int heightmapWidth
         {
