@@ -35,7 +35,10 @@ namespace DungeonGenerator.Tests
             otherWay.Sort();
 
             Assert.Same(large, sized[0]);
-            Assert.Same(oneWay[0], otherWay[0]);
+            Assert.Same(near, oneWay[0]);
+            Assert.Same(near, otherWay[0]);
+            Assert.Equal(0, near.CompareTo(new Area(-12, -12, 2, 2)));
+            Assert.Equal(0, new Area(-12, -12, 2, 2).CompareTo(near));
         }
 
         [Fact]

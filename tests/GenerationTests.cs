@@ -56,11 +56,12 @@ namespace DungeonGenerator.Tests
         }
 
         [Fact]
-        public void Connections_DoorsOnlyFromAreaToCorridorOnOneLevel_StairsAndHalfWallsOnlyAcrossAStep()
+        public void Connections_DoorsOnlyFromAreasAndRoomsToCorridorsOnOneLevel_StairsAndHalfWallsOnlyAcrossAStep()
         {
             List<Tuple<Cell, Connection>> connections = generator.cells.SelectMany(cell => cell.connections.Select(connection => Tuple.Create(cell, connection))).ToList();
 
-            Assert.Contains(connections, pair => pair.Item2.type == Cell.ConnectionType.Door);
+            Assert.Contains(connections, pair => pair.Item2.type == Cell.ConnectionType.Door && pair.Item1.type == Area.Type.Area);
+            Assert.Contains(connections, pair => pair.Item2.type == Cell.ConnectionType.Door && pair.Item1.type == Area.Type.Room);
             Assert.Contains(connections, pair => pair.Item2.type == Cell.ConnectionType.Stairs);
             Assert.All(connections, pair =>
             {
@@ -68,7 +69,7 @@ namespace DungeonGenerator.Tests
                 Connection connection = pair.Item2;
                 if (connection.type == Cell.ConnectionType.Door)
                 {
-                    Assert.Equal(Area.Type.Area, cell.type);
+                    Assert.NotEqual(Area.Type.Corridor, cell.type);
                     Assert.Equal(Area.Type.Corridor, connection.cell.type);
                 }
 
@@ -88,18 +89,41 @@ namespace DungeonGenerator.Tests
         }
 
         [Fact]
-        public void Walls_StandOnEveryOpenSideOfARoomCell()
+        public void Walls_StandOnEveryOpenSideOfARoomCell_ButItsDoorway()
         {
             ILookup<Cell, float> wallFacings = Scene.Pieces(generator, "Wall").ToLookup(wall => Scene.CellOf(generator, wall), wall => (float)Math.Round(wall.transform.rotation.eulerAngles.y));
 
             Assert.All(generator.cells.Where(cell => cell.type == Area.Type.Room), cell =>
             {
-                Func<Cell, bool> open = neighbour => neighbour == null || neighbour.type != cell.type;
                 List<float> facings = wallFacings[cell].ToList();
-                Assert.True(!open(cell.leftCell) || facings.Contains(0), "left of cell " + cell.ID);
-                Assert.True(!open(cell.rightCell) || facings.Contains(180), "right of cell " + cell.ID);
-                Assert.True(!open(cell.bottomCell) || facings.Contains(270), "bottom of cell " + cell.ID);
-                Assert.True(!open(cell.topCell) || facings.Contains(90), "top of cell " + cell.ID);
+                Action<Cell, float, string> side = (neighbour, facing, name) =>
+                {
+                    bool door = cell.connections.Any(connection => connection.type == Cell.ConnectionType.Door && connection.cell == neighbour);
+                    bool open = neighbour == null || neighbour.type != cell.type;
+                    Assert.True(door ? !facings.Contains(facing) : !open || facings.Contains(facing), name + " of cell " + cell.ID);
+                };
+                side(cell.leftCell, 0, "left");
+                side(cell.rightCell, 180, "right");
+                side(cell.bottomCell, 270, "bottom");
+                side(cell.topCell, 90, "top");
+            });
+        }
+
+        [Fact]
+        public void Doors_StandOnTheirCellFacingTheOtherAreaOnTheirSide()
+        {
+            Dictionary<Spawner.Side, float> facings = new Dictionary<Spawner.Side, float> { { Spawner.Side.Left, 0 }, { Spawner.Side.Right, 180 }, { Spawner.Side.Bottom, 270 }, { Spawner.Side.Top, 90 } };
+            List<Spawner> doors = Enumerable.Range(0, generator.root.childCount).Select(i => generator.root.GetChild(i).GetComponent<Spawner>())
+                .Where(spawner => spawner != null && spawner.nodes == generator.themeAsset.emitters.Single(emitter => emitter.label == "Door").nodes).ToList();
+
+            Func<Spawner, Cell> beyond = door => door.side == Spawner.Side.Left ? door.cell.leftCell : door.side == Spawner.Side.Right ? door.cell.rightCell : door.side == Spawner.Side.Bottom ? door.cell.bottomCell : door.cell.topCell;
+
+            Assert.Contains(doors, door => door.side == Spawner.Side.Top && beyond(door).level < door.cell.level);
+            Assert.All(doors, door =>
+            {
+                Assert.Equal(door.cell.getPosition(), door.transform.position);
+                Assert.Equal(facings[door.side], (float)Math.Round(door.transform.rotation.eulerAngles.y));
+                Assert.NotSame(door.cell.area, beyond(door).area);
             });
         }
 

@@ -53,9 +53,13 @@ namespace DungeonGenerator.Tests
             }
         }
 
-        [Fact]
-        public void PaintTerrain_WeightsAtEachTexelAddUpToOne()
+        [Theory]
+        [InlineData(3)]
+        [InlineData(2)]
+        public void PaintTerrain_WeightsAtEachTexelAddUpToOne(int layers)
         {
+            Modifier.terrain.terrainData = new TerrainData(257, 128, layers, Data.size);
+
             generator.StartCoroutine(generator.GenerateAsync(true));
 
             float[,,] splat = Data.GetAlphamaps(0, 0, Data.alphamapWidth, Data.alphamapHeight);
@@ -63,7 +67,13 @@ namespace DungeonGenerator.Tests
             {
                 for (int x = 0; x < Data.alphamapWidth; x++)
                 {
-                    Assert.Equal(1, splat[y, x, 0] + splat[y, x, 1] + splat[y, x, 2], 4);
+                    float sum = 0;
+                    for (int i = 0; i < layers; i++)
+                    {
+                        sum += splat[y, x, i];
+                    }
+
+                    Assert.Equal(1, sum, 4);
                 }
             }
         }

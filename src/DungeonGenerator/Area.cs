@@ -63,7 +63,7 @@ namespace DungeonGenerator
 			int sortVal = (int) (area.getArea() - this.getArea());
 			if (sortVal == 0) 
 			{
-				return (int)Mathf.Sign( (float)(area.getCenterX() * area.getCenterX() + area.getCenterY() * area.getCenterY()) - (float)  (this.getCenterX() * this.getCenterX() + this.getCenterY() * this.getCenterY()) ) ;
+				return Math.Sign( (float)(this.getCenterX() * this.getCenterX() + this.getCenterY() * this.getCenterY()) - (float)  (area.getCenterX() * area.getCenterX() + area.getCenterY() * area.getCenterY()) ) ;
 			}
 			
 			return sortVal;

@@ -1105,7 +1105,7 @@ namespace DungeonGenerator
                         }
                         else if (cell.area.IsConnectedTo(cell.topCell.area) == false &&
                                  cell.topCell.area.IsConnectedTo(cell.area) == false &&
-                                 cell.type == Area.Type.Area && cell.topCell.type == Area.Type.Corridor)
+                                 (cell.type == Area.Type.Area || cell.type == Area.Type.Room) && cell.topCell.type == Area.Type.Corridor)
                         {
                             connectionType = Cell.ConnectionType.Door;
                             cell.area.ConnectTo(cell.topCell.area, cell);
@@ -1184,7 +1184,7 @@ namespace DungeonGenerator
                         }
                         else if (cell.area.IsConnectedTo(cell.bottomCell.area) == false &&
                                  cell.bottomCell.area.IsConnectedTo(cell.area) == false &&
-                                 cell.type == Area.Type.Area && cell.bottomCell.type == Area.Type.Corridor)
+                                 (cell.type == Area.Type.Area || cell.type == Area.Type.Room) && cell.bottomCell.type == Area.Type.Corridor)
                         {
                             connectionType = Cell.ConnectionType.Door;
                             cell.area.ConnectTo(cell.bottomCell.area, cell);
@@ -1260,7 +1260,7 @@ namespace DungeonGenerator
                         }
                         else if (cell.area.IsConnectedTo(cell.leftCell.area) == false &&
                                  cell.leftCell.area.IsConnectedTo(cell.area) == false &&
-                                 cell.type == Area.Type.Area && cell.leftCell.type == Area.Type.Corridor)
+                                 (cell.type == Area.Type.Area || cell.type == Area.Type.Room) && cell.leftCell.type == Area.Type.Corridor)
                         {
                             connectionType = Cell.ConnectionType.Door;
                             cell.area.ConnectTo(cell.leftCell.area, cell);
@@ -1337,7 +1337,7 @@ namespace DungeonGenerator
                         }
                         else if (cell.area.IsConnectedTo(cell.rightCell.area) == false &&
                                  cell.rightCell.area.IsConnectedTo(cell.area) == false &&
-                                 cell.type == Area.Type.Area && cell.rightCell.type == Area.Type.Corridor)
+                                 (cell.type == Area.Type.Area || cell.type == Area.Type.Room) && cell.rightCell.type == Area.Type.Corridor)
                         {
                             connectionType = Cell.ConnectionType.Door;
                             cell.area.ConnectTo(cell.rightCell.area, cell);
@@ -1608,12 +1608,9 @@ namespace DungeonGenerator
                                         generateEmitter(cell, stairEmitter, Spawner.Side.Top, cell.getPosition(), rotation);
                                         if (doorEmitter != null)
                                         {
-                                            rotation.SetLookRotation(Vector3.left);
-                                            Vector3 pos = cell.getPosition();
-                                            // The door is raised one cell height to the upper
-                                            // floor because it is positioned from this lower cell.
-                                            pos.y += gridCellSize.y;
-                                            generateEmitter(cell.bottomCell, doorEmitter, Spawner.Side.Bottom, pos, rotation);
+                                            rotation.SetLookRotation(Vector3.right);
+                                            Vector3 pos = cell.bottomCell.getPosition();
+                                            generateEmitter(cell.bottomCell, doorEmitter, Spawner.Side.Top, pos, rotation);
 
                                             if (wallSeparatorEmitter != null)
                                             {

@@ -74,11 +74,13 @@ namespace DungeonGenerator
                 bool canEmitNode = false;
 
                 // A selection rule replaces the location, space-around and probability checks
-                // entirely. Each check instantiates a new copy of the rule under root.
+                // entirely. Each check instantiates a new copy of the rule under root and destroys
+                // it once it has answered.
                 if (node.selectionRule != null)
                 {
                     SelectionRule item = (Instantiate(node.selectionRule, root.transform) as SelectionRule).GetComponent<SelectionRule>();
                     canEmitNode = item.canSelect(generator, cell, this, node);
+                    DestroyImmediate(item.gameObject);
                 }
 
                 else if (CanBePlacedInLocation(node))
@@ -179,6 +181,7 @@ namespace DungeonGenerator
                                 propGo.transform.position = outPosition;
                                 propGo.transform.rotation = outRotation;
                                 propGo.transform.localScale = outScale;
+                                DestroyImmediate(item.gameObject);
                             }
 
                         }

@@ -22,6 +22,7 @@ namespace DungeonGenerator
         public int CompareTo(TerrainArea area)
         {
             if (this.level > area.level) return 1;
+            if (this.level < area.level) return -1;
             return 0;
         }
         public float getArea() { return getWidth() * getHeight(); }

@@ -126,8 +126,8 @@ namespace DungeonGenerator
                     float[] splatWeights = new float[terrainData.alphamapLayers];
 
                     // && binds before ||. A single layer is always fully weighted; otherwise layer
-                    // 0 marks ground at height 0.
-                    if (terrainData.alphamapLayers > 0 && height == 0 || terrainData.alphamapLayers == 1)
+                    // 0 marks ground at height 0, and with only two layers also flat raised ground.
+                    if (terrainData.alphamapLayers > 0 && height == 0 || terrainData.alphamapLayers == 1 || terrainData.alphamapLayers == 2 && steepness == 0)
                     {
                         splatWeights[0] = 1f;
                     }
