@@ -78,7 +78,7 @@ namespace DungeonGenerator
                 // it once it has answered.
                 if (node.selectionRule != null)
                 {
-                    SelectionRule item = (Instantiate(node.selectionRule, root.transform) as SelectionRule).GetComponent<SelectionRule>();
+                    SelectionRule item = Instantiate(node.selectionRule, root.transform).GetComponent<SelectionRule>();
                     canEmitNode = item.canSelect(generator, cell, this, node);
                     DestroyImmediate(item.gameObject);
                 }
@@ -101,16 +101,16 @@ namespace DungeonGenerator
                 if (canEmitNode)
                 {
                     //INSTANTIATE
-                    GameObject leftGO = null;
+                    GameObject lastPlacedGO = null;
 
                     // Every copy starts at this spawner's pose, so the offsets below follow its
-                    // axes. leftGO ends up holding the last copy made.
+                    // axes.
                     for (int i = 0; i < node.count; i++)
                     {
                         if (node.template != null)
                         {
-                            GameObject propGo = Instantiate(node.template, transform.position, transform.rotation) as GameObject;
-                            leftGO = propGo;
+                            GameObject propGo = Instantiate(node.template, transform.position, transform.rotation);
+                            lastPlacedGO = propGo;
                             propGo.name = propGo.name + " - cell " + cell.ID;
                             propGo.isStatic = node.isStatic;
                             foreach (Transform child in propGo.GetComponentsInChildren<Transform>())
@@ -135,16 +135,15 @@ namespace DungeonGenerator
                             if (!Mathf.Approximately(node.position.z, 0)) position += propGo.transform.forward * node.position.z;
 
                             // position randomization
-                            float randPosX = generator.gridCellSize.x * ((float)(generator.random.Next(node.randomPositionX * -1, node.randomPositionX)) / 100f);
+                            float randPosX = generator.gridCellSize.x * (generator.random.Next(node.randomPositionX * -1, node.randomPositionX) / 100f);
                             if (!Mathf.Approximately(randPosX, 0)) position += propGo.transform.right * randPosX;
-                            float randPosY = generator.gridCellSize.y * ((float)(generator.random.Next(node.randomPositionY * -1, node.randomPositionY)) / 100f);
+                            float randPosY = generator.gridCellSize.y * (generator.random.Next(node.randomPositionY * -1, node.randomPositionY) / 100f);
                             if (!Mathf.Approximately(randPosY, 0)) position += propGo.transform.up * randPosY;
-                            float randPosZ = generator.gridCellSize.z * ((float)(generator.random.Next(node.randomPositionZ * -1, node.randomPositionZ)) / 100f);
+                            float randPosZ = generator.gridCellSize.z * (generator.random.Next(node.randomPositionZ * -1, node.randomPositionZ) / 100f);
                             if (!Mathf.Approximately(randPosZ, 0)) position += propGo.transform.forward * randPosZ;
 
                             // ROTATION
-                            Quaternion rot = propGo.transform.rotation;
-                            Vector3 rotEuler = rot.eulerAngles;
+                            Vector3 rotEuler = rotation.eulerAngles;
 
                             rotEuler += node.rotation;
 
@@ -153,8 +152,7 @@ namespace DungeonGenerator
                             rotEuler.y += (generator.random.Next(node.randomRotationY * -1, node.randomRotationY));
                             rotEuler.z += (generator.random.Next(node.randomRotationZ * -1, node.randomRotationZ));
 
-                            rot.eulerAngles = rotEuler;
-                            rotation = rot;
+                            rotation.eulerAngles = rotEuler;
 
                             // SCALE
                             scale += node.scale;
@@ -170,7 +168,7 @@ namespace DungeonGenerator
                             // instance. Its outputs replace position, rotation and scale.
                             if (node.transformRule != null)
                             {
-                                TransformRule item = (Instantiate(node.transformRule, root.transform) as TransformRule).GetComponent<TransformRule>();
+                                TransformRule item = Instantiate(node.transformRule, root.transform).GetComponent<TransformRule>();
 
                                 Vector3 outPosition;
                                 Quaternion outRotation;
@@ -196,17 +194,17 @@ namespace DungeonGenerator
                         Transform rootOfChilds = root;
 
                         //emitter was placed instance in scene
-                        if (leftGO != null)
+                        if (lastPlacedGO != null)
                         {
-                            spawnerPositionInScene = leftGO.transform.position;
-                            spawnerRotationInScene = leftGO.transform.rotation;
-                            rootOfChilds = leftGO.transform;
+                            spawnerPositionInScene = lastPlacedGO.transform.position;
+                            spawnerRotationInScene = lastPlacedGO.transform.rotation;
+                            rootOfChilds = lastPlacedGO.transform;
                         }
 
                         // spawnerObject must carry a Spawner. The child shares cell, side and
                         // generator, and it emits before the next node here is tested, so its
                         // random draws come first.
-                        GameObject newNodeGO = Instantiate(generator.spawnerObject, spawnerPositionInScene, spawnerRotationInScene) as GameObject;
+                        GameObject newNodeGO = Instantiate(generator.spawnerObject, spawnerPositionInScene, spawnerRotationInScene);
                         newNodeGO.transform.SetParent(rootOfChilds);
 
                         Spawner spawner = newNodeGO.GetComponent<Spawner>();
