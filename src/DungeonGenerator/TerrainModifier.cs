@@ -92,11 +92,11 @@ namespace DungeonGenerator
             {
                 for (int i = checkX - (int)blurDistance; i < (checkX + (int)blurDistance); i++)
                 {
-                    float normX = (float)j / (float)terrainData.alphamapHeight;
-                    float normY = (float)i / (float)terrainData.alphamapWidth;
+                    float normX = (float)j / terrainData.alphamapHeight;
+                    float normY = (float)i / terrainData.alphamapWidth;
 
-                    float tX = terrainData.GetSteepness(normX, normY);
-                    if (tX != 0)
+                    float steepness = terrainData.GetSteepness(normX, normY);
+                    if (steepness != 0)
                         return true;
                 }
             }
@@ -113,8 +113,8 @@ namespace DungeonGenerator
                 for (int x = 0; x < terrainData.alphamapWidth; x++)
                 {
                     // Normalise x/y coordinates to range 0-1 
-                    float yy = (float)y / (float)terrainData.alphamapHeight;
-                    float xx = (float)x / (float)terrainData.alphamapWidth;
+                    float yy = (float)y / terrainData.alphamapHeight;
+                    float xx = (float)x / terrainData.alphamapWidth;
 
                     // Sample the height at this location (note GetHeight expects int coordinates corresponding to locations in the heightmap array)
                     float height = terrainData.GetHeight(Mathf.RoundToInt(yy * terrainData.heightmapHeight), Mathf.RoundToInt(xx * terrainData.heightmapWidth));
@@ -166,14 +166,14 @@ namespace DungeonGenerator
                     }
 
                     // Sum of all textures weights must add to 1, so calculate normalization factor from sum of weights
-                    float zSum = splatWeights.Sum();
+                    float weightSum = splatWeights.Sum();
 
                     // Loop through each terrain texture
                     for (int i = 0; i < terrainData.alphamapLayers; i++)
                     {
 
                         // Normalize so that sum of all texture weights = 1
-                        splatWeights[i] /= zSum;
+                        splatWeights[i] /= weightSum;
 
                         // Assign this point to the splatmap array
                         splatmapData[x, y, i] = splatWeights[i];
@@ -183,7 +183,7 @@ namespace DungeonGenerator
                 // Yields a frame on row 0 and on every 50th row after it, so painting spreads over
                 // several frames.
                 generator.FinishStep(terrainData.alphamapWidth);
-                if (y % (50) == 0)
+                if (y % 50 == 0)
                     yield return null;
             }
 
@@ -210,7 +210,7 @@ namespace DungeonGenerator
                 Vector3 start = Vector3.zero;
                 // Heightmap samples per world unit, averaged over x and z: 513 samples across 1000
                 // units gives 0.513.
-                float oneCell = ((float)terrainData.heightmapWidth / terrainData.size.x + (float)terrainData.heightmapHeight / terrainData.size.z) / 2;
+                float oneCell = (terrainData.heightmapWidth / terrainData.size.x + terrainData.heightmapHeight / terrainData.size.z) / 2;
                 start.x = (areaPos.x - smoothingDistance - smoothingOffset) * oneCell;
                 start.y = areaPos.y * oneCell;
                 start.z = (areaPos.z - smoothingDistance - smoothingOffset) * oneCell;
@@ -220,7 +220,7 @@ namespace DungeonGenerator
 
                 AnimationCurve elevationCurve = (area.type == Area.Type.Corridor) ? corridorElevationCurve : roomElevationCurve;
                 // The returned array is indexed [y, x], and the loops follow that order.
-                float[,] tree = terrainData.GetHeights((int)start.x, (int)start.z, w, h);
+                float[,] heights = terrainData.GetHeights((int)start.x, (int)start.z, w, h);
                 for (int y = 0; y < h; y++)
                 {
 
@@ -254,16 +254,16 @@ namespace DungeonGenerator
 
                         // Keeping the existing value means overlapping areas never lower each
                         // other.
-                        if (height < tree[y, x])
+                        if (height < heights[y, x])
                         {
-                            height = tree[y, x];
+                            height = heights[y, x];
                         }
-                        tree[y, x] = height;
+                        heights[y, x] = height;
                     }
                 }
 
 
-                terrain.terrainData.SetHeights((int)start.x, (int)start.z, tree);
+                terrain.terrainData.SetHeights((int)start.x, (int)start.z, heights);
 
 
             }
