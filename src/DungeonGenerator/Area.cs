@@ -157,12 +157,12 @@ namespace DungeonGenerator
 
         public float getWidth()
         {
-            return (float)(this._right - this._left);
+            return this._right - this._left;
         }
 
         public float getHeight()
         {
-            return (float)(this._top - this._bottom);
+            return this._top - this._bottom;
         }
 
         public float getLeft()
@@ -220,11 +220,11 @@ namespace DungeonGenerator
         {
             if (width > height)
             {
-                return (double)width / (double)height;
+                return (double)width / height;
             }
             else
             {
-                return (double)height / (double)width;
+                return (double)height / width;
             }
         }
 

@@ -85,7 +85,7 @@ namespace DungeonGenerator
                 terrainModifier = GetComponent<TerrainModifier>();
                 if (terrainModifier != null && terrainModifier.terrain != null)
                 {
-                    _totalSteps += (int) terrainModifier.terrain.terrainData.alphamapHeight *
+                    _totalSteps += terrainModifier.terrain.terrainData.alphamapHeight *
                                    terrainModifier.terrain.terrainData.alphamapWidth;
                 }
 
@@ -395,9 +395,9 @@ namespace DungeonGenerator
                             // The move is split evenly. r1 gets -d/2 and r2 gets +d/2, so the pair
                             // moves apart symmetrically and the total gap change is d. For
                             // example, d = -4 gives r1 +2 and r2 -2.
-                            var dx1 = -(float) dx / 2;
+                            var dx1 = -dx / 2;
                             var dx2 = dx + dx1;
-                            var dy1 = -(float) dy / 2;
+                            var dy1 = -dy / 2;
                             var dy2 = dy + dy1;
                             r1.shift(dx1, dy1);
                             r2.shift(dx2, dy2);
@@ -616,8 +616,7 @@ namespace DungeonGenerator
 
                 if (touches == false)
                 {
-                    var reomovedArea = areas[i];
-                    untouched.Add(reomovedArea);
+                    untouched.Add(area);
                     areas.RemoveAt(i);
                 }
                 else
@@ -735,8 +734,7 @@ namespace DungeonGenerator
         /// </summary>
         private float getRandomSide()
         {
-            var value = getRandomGausSmallInt(maxSideLength - minSideLength) + minSideLength;
-            return value;
+            return getRandomGausSmallInt(maxSideLength - minSideLength) + minSideLength;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace DungeonGenerator
         {
             // Level is returned as-is, not multiplied by the grid cell height as in
             // TerrainModifier.
-            return new Vector3(_left, (float)level, _bottom);
+            return new Vector3(_left, level, _bottom);
         }
         public float getWidth() { return _right - _left; }
         public float getHeight() { return _top - _bottom; }
